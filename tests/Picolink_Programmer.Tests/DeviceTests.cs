@@ -80,7 +80,7 @@ namespace Picolink_Programmer.Tests
 			using (Device device = new Device())
 			using (Window w = new Window()) {
 				Search(w);
-				Fill(w, "123456", new[] { "3331234567", "0", "", "1234567890123456" }, new DateTime(2026, 3, 15), true, 5, 6, 3, 4, 7);
+				Fill(w, "123456", new[] { "3331234567", "0", "", "1234567890123456" }, new DateTime(2026, 3, 15), true, 5, 12, 3, 4, 7);
 				string programmed = Form(w);
 				w.Click("BtnProgram");
 				Assert.Equal("Programmazione parametri nel dispositivo eseguita con successo.", w.Message("PROGRAMMAZIONE DATI"));
@@ -94,7 +94,7 @@ namespace Picolink_Programmer.Tests
 				put("3331234567", 6);
 				put("0", 22);
 				put("1234567890123456", 54);
-				new byte[] { 15, 3, 1, 5, 6, 2, 3, 7 }.CopyTo(expected, 70);
+				new byte[] { 15, 3, 1, 5, 12, 2, 3, 7 }.CopyTo(expected, 70);
 				Assert.Equal(BitConverter.ToString(expected), BitConverter.ToString(device.Memory, 6));
 
 				Fill(w, "000000", new[] { "9", "9", "9", "9" }, null, false, 1, 0, 1, 1, 0);

@@ -1041,7 +1041,7 @@ namespace Picolink_Programmer
 				Num_AggiornamentoAuto.Enabled = false;
 			} else {
 				Chk_AggiornamentoAuto.Checked = true;
-				if (BufferData[i] < 12) {
+				if (BufferData[i] <= 12) {
 					Num_AggiornamentoAuto.Value = BufferData[i];
 				} else {
 					Num_AggiornamentoAuto.Value = 11;
