@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -80,7 +81,7 @@ namespace Picolink_Programmer.Tests
 			using (Device device = new Device())
 			using (Window w = new Window()) {
 				Search(w);
-				Fill(w, "123456", new[] { "3331234567", "0", "", "1234567890123456" }, new DateTime(2026, 3, 15), true, 5, 12, 3, 4, 7);
+				Fill(w, "123456", new[] { "3331234567", "0", "", "1234567890123456" }, new DateTime(2028, 2, 29), true, 5, 12, 3, 4, 7);
 				string programmed = Form(w);
 				w.Click("BtnProgram");
 				Assert.Equal("Programmazione parametri nel dispositivo eseguita con successo.", w.Message("PROGRAMMAZIONE DATI"));
@@ -94,7 +95,7 @@ namespace Picolink_Programmer.Tests
 				put("3331234567", 6);
 				put("0", 22);
 				put("1234567890123456", 54);
-				new byte[] { 15, 3, 1, 5, 12, 2, 3, 7 }.CopyTo(expected, 70);
+				new byte[] { 29, 2, 1, 5, 12, 2, 3, 7 }.CopyTo(expected, 70);
 				Assert.Equal(BitConverter.ToString(expected), BitConverter.ToString(device.Memory, 6));
 
 				Fill(w, "000000", new[] { "9", "9", "9", "9" }, null, false, 1, 0, 1, 1, 0);
@@ -116,7 +117,7 @@ namespace Picolink_Programmer.Tests
 		}
 
 		[Fact]
-		public void ReadAndProgramFailWhenTheDeviceStopsAnswering()
+		public void ReadAndProgramFailWhenTheDeviceStopsAnsweringOrIsUnplugged()
 		{
 			using (Device device = new Device())
 			using (Window w = new Window()) {
@@ -126,6 +127,59 @@ namespace Picolink_Programmer.Tests
 				Assert.StartsWith("Errore di lettura dei parametri", w.Message("ERRORE"));
 				w.Click("BtnProgram");
 				Assert.StartsWith("Errore durante la programmazione dei parametri", w.Message("ERRORE"));
+
+				// unplugged while Programma waits for an answer, then plugged in again
+				w.Click("BtnProgram");
+				Thread.Sleep(2500);
+				device.Dispose();
+				Assert.StartsWith("Errore durante la programmazione dei parametri", w.Message("ERRORE"));
+				using (new Device()) {
+					Search(w);
+				}
+			}
+		}
+
+		[Fact]
+		public void ProgramFailsWhenABlockIsRefusedThoughTheEndIsAcknowledged()
+		{
+			using (Device device = new Device(answers: false))
+			using (Window w = new Window()) {
+				// the second block of parameters (address 12) is refused
+				device.Play((record, memory) => (record[4] == 0x01 && record[3] == 12) ? "?\r\n" : null);
+				Search(w);
+				w.Click("BtnProgram");
+				Assert.StartsWith("Errore durante la programmazione dei parametri", w.Message("ERRORE"));
+			}
+		}
+
+		[Fact]
+		public void AnswersThatAreNotHexFailSearchAndReadAndLeaveThePortFree()
+		{
+			using (Device device = new Device(answers: false))
+			using (Window w = new Window()) {
+				// identify (0x06) or read (0x04), while garbled names it, is answered with no hex digits
+				byte garbled = 0x06;
+				device.Play((record, memory) => (record[4] != garbled) ? null : (garbled == 0x06) ? "ZZZZZZ\r\n" : new string('Z', 24) + "\r\n");
+				w.Click("BtnSearch");
+				Assert.StartsWith("Nessun dispositivo Picolink rilevato!", w.Message("ERRORE"));
+				garbled = 0;
+				Search(w);
+				garbled = 0x04;
+				w.Click("BtnLoad");
+				Assert.StartsWith("Errore di lettura dei parametri", w.Message("ERRORE"));
+				garbled = 0;
+				Search(w);
+			}
+		}
+
+		[Fact]
+		public void ReadTakesAZeroExpiryDateAsUnset()
+		{
+			using (Device device = new Device(answers: false))
+			using (Window w = new Window()) {
+				device.Play((record, memory) => { memory[76] = 0; memory[77] = 0; return null; });
+				Search(w);
+				Assert.False(w.Read(() => w.Get<DateTimePicker>("Dtp_ScadenzaSim").Checked));
 			}
 		}
 

@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -133,6 +134,33 @@ namespace Picolink_Programmer.Tests
 				string hex = LastMemory;
 				return Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(2 * i, 2), 16)).ToArray();
 			}
+		}
+
+		// The test plays the device's end: each record gets the stand-in's answer, unless answer(record, memory)
+		// gives another. Memory starts erased.
+		public void Play(Func<byte[], byte[], string> answer)
+		{
+			Type standIn = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PicolinkStandIn.exe")).GetType("PicolinkStandIn.Program");
+			MethodInfo read = standIn.GetMethod("ReadRecord", BindingFlags.NonPublic | BindingFlags.Static);
+			MethodInfo standInAnswer = standIn.GetMethod("Answer", BindingFlags.NonPublic | BindingFlags.Static);
+			byte[] memory = Enumerable.Repeat((byte)0xFF, 0x10000).ToArray();
+			Thread device = new Thread(() => {
+				try {
+					using (FileStream input = new FileStream(Far, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+					using (FileStream port = new FileStream(Far, FileMode.Open, FileAccess.Write, FileShare.ReadWrite)) {
+						while (true) {
+							byte[] record = (byte[])read.Invoke(null, new object[] { input });
+							byte[] bytes = Encoding.ASCII.GetBytes(answer(record, memory) ?? (string)standInAnswer.Invoke(null, new object[] { record, memory, (byte)12, (byte)21 }));
+							port.Write(bytes, 0, bytes.Length);
+							port.Flush();
+						}
+					}
+				} catch (Exception) {
+					// the port went away at the test's end
+				}
+			});
+			device.IsBackground = true;
+			device.Start();
 		}
 
 		// The device stops answering: its port stays.

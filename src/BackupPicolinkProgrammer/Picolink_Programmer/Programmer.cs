@@ -210,6 +210,8 @@ namespace Picolink_Programmer
                 }
                 catch (Exception)
                 {
+                    if (Parent.SerialPort.IsOpen)
+                        Parent.SerialPort.Close();
                     Thread.Sleep(1000);                    
                 }
             }
@@ -351,7 +353,8 @@ namespace Picolink_Programmer
                     }
                     Thread.Sleep(200);
 
-                    Stato = StatoConnessione.WaitRxData;
+                    if (Stato == StatoConnessione.StandBy)
+                        Stato = StatoConnessione.WaitRxData;
                     if (WriteComm(new byte[] { 0x01, 0x02, 0x01, 0x05, 0x06, 0x05, 0x00 }) == null)
                         Stato = StatoConnessione.Error;
 
@@ -380,6 +383,8 @@ namespace Picolink_Programmer
                 }
                 catch (Exception)
                 {
+                    if (Parent.SerialPort.IsOpen)
+                        Parent.SerialPort.Close();
                     Stato = StatoConnessione.Error;
                 }
                 if (Stato == StatoConnessione.StandBy)
@@ -518,6 +523,8 @@ namespace Picolink_Programmer
                 }
                 catch (Exception)
                 {
+                    if (Parent.SerialPort.IsOpen)
+                        Parent.SerialPort.Close();
                     Stato = StatoConnessione.Error;
                 }
                 if (Stato == StatoConnessione.StandBy)

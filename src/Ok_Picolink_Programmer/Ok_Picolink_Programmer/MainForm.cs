@@ -1012,11 +1012,11 @@ namespace Picolink_Programmer
 			Txt_Numero4.Text = s;
 			
 			i += 16;
-			if ((BufferData[i] == 0xFF) || (BufferData[i + 1] == 0xFF))	{
-				Dtp_ScadenzaSim.Value = new DateTime(2018, 1, 1);
+			if ((BufferData[i] == 0xFF) || (BufferData[i + 1] == 0xFF) || (BufferData[i] == 0) || (BufferData[i + 1] == 0))	{
+				Dtp_ScadenzaSim.Value = new DateTime(2020, 1, 1);
 				Dtp_ScadenzaSim.Checked = false;
 			}	else {
-				Dtp_ScadenzaSim.Value = new DateTime(2018, BufferData[i + 1], BufferData[i]);
+				Dtp_ScadenzaSim.Value = new DateTime(2020, BufferData[i + 1], BufferData[i]);
 				Dtp_ScadenzaSim.Checked = true;
 			}
 			i += 2;
