@@ -68,7 +68,6 @@ namespace Picolink_Programmer
             DelegateStringParameter delegAddStr = new DelegateStringParameter(Parent.AddText);
             int i;
             byte[] ArrayStatus;
-            string RxData, RxData2, RxData3;
 
             Parent.Invoke(delegStr, "Ricerca dispositivi Picolink... ");
             Device = "";
@@ -98,8 +97,7 @@ namespace Picolink_Programmer
                             Thread.Sleep(1);
                             if (Parent.SerialPort.BytesToRead > 0)
                             {
-                                RxData = Parent.SerialPort.ReadExisting();
-                                sbRisposta.Append(RxData);
+                                sbRisposta.Append(Parent.SerialPort.ReadExisting());
 
                                 if (sbRisposta.ToString().IndexOf("\r\n") >= 0)
                                 {
@@ -156,8 +154,7 @@ namespace Picolink_Programmer
                                 {
                                     Timer.Change(3000, Timeout.Infinite);
 
-                                    RxData2 = Parent.SerialPort.ReadExisting();
-                                    sbRisposta.Append(RxData2);
+                                    sbRisposta.Append(Parent.SerialPort.ReadExisting());
                                     if (sbRisposta.ToString().Equals(".\r\n"))
                                         Stato = StatoConnessione.StandBy;
                                     else
@@ -184,8 +181,7 @@ namespace Picolink_Programmer
                                     {
                                         Timer.Change(3000, Timeout.Infinite);
 
-                                        RxData3 = Parent.SerialPort.ReadExisting();
-                                        sbRisposta.Append(RxData3);
+                                        sbRisposta.Append(Parent.SerialPort.ReadExisting());
 
                                         if (sbRisposta.ToString().Equals(".\r\n"))
                                             Stato = StatoConnessione.StandBy;
@@ -254,11 +250,9 @@ namespace Picolink_Programmer
             DelegateBoolParameter delegVis = new DelegateBoolParameter(Parent.SetVisible);
             DelegateIntParameter delegInt = new DelegateIntParameter(Parent.SetValue);
             DelegateIntParameter delegIntMax = new DelegateIntParameter(Parent.SetMaxValue);
-            DelegateVoidParameter delegInc = new DelegateVoidParameter(Parent.IncValue);
             DelegateIntParameter delegIncBlock = new DelegateIntParameter(Parent.AddValue);
             int Lunghezza, Lungh, RestanteLunghezza, RxPos;
             byte[] Buffer;
-            string RxData2, RxData3;
             
             try
             {
@@ -335,9 +329,7 @@ namespace Picolink_Programmer
                             {
                                 Timer.Change(3000, Timeout.Infinite);
 
-                                RxData2 = Parent.SerialPort.ReadExisting();
-
-                                sbRisposta.Append(RxData2);
+                                sbRisposta.Append(Parent.SerialPort.ReadExisting());
                                 if (sbRisposta.ToString().Equals(".\r\n"))
                                     Stato = StatoConnessione.StandBy;
                                 else
@@ -366,9 +358,7 @@ namespace Picolink_Programmer
                         {
                             Timer.Change(3000, Timeout.Infinite);
 
-                            RxData3 = Parent.SerialPort.ReadExisting();
-                            
-                            sbRisposta.Append(RxData3);
+                            sbRisposta.Append(Parent.SerialPort.ReadExisting());
 
                             if (sbRisposta.ToString().Equals(".\r\n"))
                                 Stato = StatoConnessione.StandBy;
@@ -409,12 +399,10 @@ namespace Picolink_Programmer
             DelegateBoolParameter delegVis = new DelegateBoolParameter(Parent.SetVisible);
             DelegateIntParameter delegInt = new DelegateIntParameter(Parent.SetValue);
             DelegateIntParameter delegIntMax = new DelegateIntParameter(Parent.SetMaxValue);
-            DelegateVoidParameter delegInc = new DelegateVoidParameter(Parent.IncValue);
             DelegateIntParameter delegIncBlock = new DelegateIntParameter(Parent.AddValue);
 
             int Lunghezza, Lungh, RestanteLunghezza, RxPos;
             byte[] TxData;
-            string RxData;
 
             try
             {
@@ -494,9 +482,7 @@ namespace Picolink_Programmer
                             {
                                 Timer.Change(3000, Timeout.Infinite);
 
-                                RxData = Parent.SerialPort.ReadExisting();
-
-                                sbRisposta.Append(RxData);
+                                sbRisposta.Append(Parent.SerialPort.ReadExisting());
                                 if (sbRisposta.ToString().IndexOf("\r\n") >= 0)
                                 {
                                     if (sbRisposta.ToString().IndexOf("\r\n") >= (Lungh * 2))
@@ -560,9 +546,7 @@ namespace Picolink_Programmer
                 buffer[buffer.Length - 1] = (byte)((0x100 - sum));
                 for (int i = 0; i < (buffer.Length); i++)
                 {
-                    string strTemp = string.Format("{0:x2}", buffer[i]);
-
-                    sbTx.Append(strTemp.ToUpper());
+                    sbTx.Append(string.Format("{0:X2}", buffer[i]));
                 }
 
                 Parent.SerialPort.WriteTimeout = 2000;
