@@ -251,7 +251,7 @@ namespace Picolink_Programmer
             DelegateIntParameter delegInt = new DelegateIntParameter(Parent.SetValue);
             DelegateIntParameter delegIntMax = new DelegateIntParameter(Parent.SetMaxValue);
             DelegateIntParameter delegIncBlock = new DelegateIntParameter(Parent.AddValue);
-            int Lunghezza, Lungh, RestanteLunghezza, RxPos;
+            int Lunghezza, Lungh, Posizione;
             byte[] Buffer;
             
             try
@@ -288,33 +288,30 @@ namespace Picolink_Programmer
 
                     Lunghezza = 0x0C;
 
-                    RestanteLunghezza = 0;
-                    RxPos = 0;
+                    Posizione = 0;
 
                     Parent.Invoke(delegStr, "Programmazione dati... ");
                 
                     Thread.Sleep(1000);
 
-                    while (RestanteLunghezza < BufferData.Length)
+                    while (Posizione < BufferData.Length)
                     {
                         Thread.Sleep(200);
 
-                        if ((BufferData.Length - RestanteLunghezza) >= Lunghezza)
+                        if ((BufferData.Length - Posizione) >= Lunghezza)
                             Lungh = Lunghezza;
                         else
-                            Lungh = (BufferData.Length - RestanteLunghezza);
+                            Lungh = (BufferData.Length - Posizione);
 
-                        RxPos = RestanteLunghezza;
-                            
                         Buffer = new byte[Lungh + 6];
 
                         Buffer[0] = (byte)Lungh;
                         Buffer[1] = 0;
-                        Buffer[2] = (byte)(RxPos / 256);
-                        Buffer[3] = (byte)(RxPos % 256);
+                        Buffer[2] = (byte)(Posizione / 256);
+                        Buffer[3] = (byte)(Posizione % 256);
                         Buffer[4] = 1;
 
-                        Array.Copy(BufferData, RestanteLunghezza, Buffer, 5, Lungh);
+                        Array.Copy(BufferData, Posizione, Buffer, 5, Lungh);
                         Buffer[Buffer.GetUpperBound(0)] = 0;
 
                         Stato = StatoConnessione.WaitRxData;
@@ -341,7 +338,7 @@ namespace Picolink_Programmer
                         
                         Parent.Invoke(delegIncBlock, Lungh);
 
-                        RestanteLunghezza = RestanteLunghezza + Lungh;
+                        Posizione = Posizione + Lungh;
                     }
                     Thread.Sleep(200);
 
@@ -401,7 +398,7 @@ namespace Picolink_Programmer
             DelegateIntParameter delegIntMax = new DelegateIntParameter(Parent.SetMaxValue);
             DelegateIntParameter delegIncBlock = new DelegateIntParameter(Parent.AddValue);
 
-            int Lunghezza, Lungh, RestanteLunghezza, RxPos;
+            int Lunghezza, Lungh, Posizione;
             byte[] TxData;
 
             try
@@ -439,34 +436,31 @@ namespace Picolink_Programmer
 
                     Lunghezza = 0x0C;
 
-                    RestanteLunghezza = 0;
-                    RxPos = 0;
+                    Posizione = 0;
 
                     Parent.Invoke(delegStr, "Lettura dati dal dispositivo... ");
 
                     Thread.Sleep(1000);
 
-                    while (RestanteLunghezza < BufferData.Length)
+                    while (Posizione < BufferData.Length)
                     {
                         Thread.Sleep(200);
 
-                        if ((BufferData.Length - RestanteLunghezza) >= Lunghezza)
+                        if ((BufferData.Length - Posizione) >= Lunghezza)
                             Lungh = Lunghezza;
                         else
-                            Lungh = (BufferData.Length - RestanteLunghezza);
-
-                        RxPos = RestanteLunghezza;
+                            Lungh = (BufferData.Length - Posizione);
 
                         TxData = new byte[]
                     {
                         0x03,
                         0x00,
-                        (byte)(RxPos / 256),
-                        (byte)(RxPos % 256),
+                        (byte)(Posizione / 256),
+                        (byte)(Posizione % 256),
                         0x04,
                         0x00,
-                        (byte)((RxPos + Lungh - 1) / 256),
-                        (byte)((RxPos + Lungh - 1) % 256),
+                        (byte)((Posizione + Lungh - 1) / 256),
+                        (byte)((Posizione + Lungh - 1) % 256),
                         0x00
                     };
 
@@ -487,7 +481,7 @@ namespace Picolink_Programmer
                                 {
                                     if (sbRisposta.ToString().IndexOf("\r\n") >= (Lungh * 2))
                                     {
-                                        ConvertToByte(sbRisposta.ToString(), BufferData, RxPos, Lungh);
+                                        ConvertToByte(sbRisposta.ToString(), BufferData, Posizione, Lungh);
                                         Stato = StatoConnessione.StandBy;
                                     }
                                     else
@@ -500,7 +494,7 @@ namespace Picolink_Programmer
 
                         Parent.Invoke(delegIncBlock, Lungh);
 
-                        RestanteLunghezza = RestanteLunghezza + Lungh;
+                        Posizione = Posizione + Lungh;
                     }
 
                     Timer.Change(Timeout.Infinite, 1000);
