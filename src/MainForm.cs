@@ -1050,14 +1050,14 @@ namespace Picolink_Programmer
 			i++;
 			
 			if ((BufferData[i] >= 0) && (BufferData[i] < 3)) {
-				Num_AudioOut.Value = (decimal)(BufferData[i] + 1);
+				Num_AudioOut.Value = BufferData[i] + 1;
 			} else {
 				Num_AudioOut.Value = 1;
 			}
 			i++;
 			
 			if ((BufferData[i] > 0) && (BufferData[i] < 5)) {
-				Num_AudioIn.Value = (decimal)(BufferData[i] + 1);
+				Num_AudioIn.Value = BufferData[i] + 1;
 			} else {
 				Num_AudioIn.Value = 1;
 			}
@@ -1185,8 +1185,7 @@ namespace Picolink_Programmer
 				if (TB.Text.Length < TB.MaxLength) {
 					MessageBox.Show("Il codice di sicurezza deve essere di sei cifre.");
 					int num = TB.MaxLength - TB.Text.Length;
-					string al = "000000";
-					TB.Text += al.Substring(0, num);
+					TB.Text += "000000".Substring(0, num);
 				}
 			}
 		}
