@@ -948,67 +948,67 @@ namespace Picolink_Programmer
 			int j;
 			i++;
 			i += 5;
-			char[] dev = new char[6];
+			char[] caratteri = new char[6];
 			for (j = 0; j < 6; j++) {
-				dev[j] = (char)BufferData[i + j];
+				caratteri[j] = (char)BufferData[i + j];
 			}
-			string s = new string(dev, 0, 6);
+			string s = new string(caratteri, 0, 6);
 			Txt_Codice.Text	= s;
 			
-			dev = new char[16];
+			caratteri = new char[16];
 			i += 6;
 			int k = 0;
 			for (j = 0; j < 16; j++) {
 				if (BufferData[i + j] == 0xFF) {
 					break;
 				} else {
-					dev[j] = (char)BufferData[i + j];
+					caratteri[j] = (char)BufferData[i + j];
 					k++;
 				}
 			}
-			s = new string(dev, 0, k);
+			s = new string(caratteri, 0, k);
 			Txt_Numero1.Text = s;
 			
 			i += 16;
-			dev = new char[16];
+			caratteri = new char[16];
 			k = 0;
 			for (j = 0; j < 16; j++) {
 				if (BufferData[i + j] == 0xFF) {
 					break;
 				} else {
-					dev[j] = (char)BufferData[i + j];
+					caratteri[j] = (char)BufferData[i + j];
 					k++;
 				}
 			}
-			s = new string(dev, 0, k);
+			s = new string(caratteri, 0, k);
 			Txt_Numero2.Text = s;
 			
 			i += 16;
-			dev = new char[16];
+			caratteri = new char[16];
 			k = 0;
 			for (j = 0; j < 16; j++) {
 				if (BufferData[i + j] == 0xFF) {
 					break;
 				} else {
-					dev[j] = (char)BufferData[i + j];
+					caratteri[j] = (char)BufferData[i + j];
 					k++;
 				}
 			}
-			s = new string(dev, 0, k);
+			s = new string(caratteri, 0, k);
 			Txt_Numero3.Text = s;
 			
 			i += 16;
-			dev = new char[16];
+			caratteri = new char[16];
 			k = 0;
 			for (j = 0; j < 16; j++) {
 				if (BufferData[i + j] == 0xFF) {
 					break;
 				} else {
-					dev[j] = (char)BufferData[i + j];
+					caratteri[j] = (char)BufferData[i + j];
 					k++;
 				}
 			}
-			s = new string(dev, 0, k);
+			s = new string(caratteri, 0, k);
 			Txt_Numero4.Text = s;
 			
 			i += 16;
